@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using Obtato.DataExportTool.Controls;
+
+namespace Obtato.DataExportTool.Views.Pages
+{
+    /// <summary>
+    /// RestoreRenameResultPage.xaml の相互作用ロジック
+    /// </summary>
+    public partial class RestoreRenameResultPage : LoadedNotifierPage
+    {
+        public RestoreRenameResultPage()
+        {
+            InitializeComponent();
+        }
+
+        private void ListView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var sender2 = sender as ListView;
+
+            var gridView = sender2?.View as GridView;
+
+            //★列の幅を設定
+            if (gridView != null)
+            {
+                var availableWidth = sender2.ActualWidth - (SystemParameters.VerticalScrollBarWidth + 7);
+
+                gridView.Columns[0].Width = availableWidth * 0.3;
+                gridView.Columns[1].Width = availableWidth * 0.3;
+                gridView.Columns[2].Width = availableWidth * 0.4;
+            }
+        }
+    }
+}
