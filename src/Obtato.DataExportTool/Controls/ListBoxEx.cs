@@ -32,7 +32,7 @@ namespace Obtato.DataExportTool.Controls
         {
             base.OnSelectionChanged(e);
 
-            BindableSelectedItems = this.SelectedItems;
+            BindableSelectedItems = new ArrayList(this.SelectedItems);
         }
     }
 }
