@@ -106,6 +106,29 @@ namespace Obtato.DataExportTool.Tests
         }
 
         [Fact]
+        public void RestoreWithConflicts_CancelledPartWay_KeepsFilesChosenToSkip()
+        {
+            using (var source = new WorkingFolder())
+            using (var save = new WorkingFolder())
+            using (var restore = new WorkingFolder())
+            {
+                string folder = Path.Combine(restore.TempFolder.FullName, "data");
+                var cancelToken = new CancelationCommand();
+                var replace = ExpandWithConflicts(source, save, restore, cancelToken);
+                foreach (var item in replace.ReplacementItems)
+                {
+                    item.SetIsSkip();
+                }
+
+                // 1件目（復元しない）の後で［キャンセル］を押し、2件目を失敗させる
+                Assert.Throws<OperationCanceledException>(() => replace.ExecuteReplace(message => CancelAfterFirstFile(message, cancelToken), cancelToken));
+
+                Assert.Equal("mine a.txt", File.ReadAllText(Path.Combine(folder, "a.txt")));
+                Assert.Equal("mine b.txt", File.ReadAllText(Path.Combine(folder, "b.txt")));
+            }
+        }
+
+        [Fact]
         public void Restore_FromMissingZip_FailsWithoutException()
         {
             using (var restore = new WorkingFolder())

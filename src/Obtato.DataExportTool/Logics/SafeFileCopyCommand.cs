@@ -156,7 +156,7 @@ namespace Obtato.DataExportTool.Logics
                     }
 
                     // ロールバック時に消すファイルとして記録（既存を上書きした場合は消さない）
-                    if (!renamedFilePathPair.ContainsKey(dstFile))
+                    if (!renamedFilePathPair.ContainsKey(dstFile) && !file.IsSkip)
                     {
                         copiedDstFiles.Add(dstFile);
                     }
