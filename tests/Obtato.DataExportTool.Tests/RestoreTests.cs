@@ -85,47 +85,13 @@ namespace Obtato.DataExportTool.Tests
         [Fact]
         public void RestoreWithConflicts_CancelledPartWay_RollsBackOverwrittenFiles()
         {
-            using (var source = new WorkingFolder())
-            using (var save = new WorkingFolder())
-            using (var restore = new WorkingFolder())
-            {
-                string folder = Path.Combine(restore.TempFolder.FullName, "data");
-                var cancelToken = new CancelationCommand();
-                var replace = ExpandWithConflicts(source, save, restore, cancelToken);
-                foreach (var item in replace.ReplacementItems)
-                {
-                    item.SetIsOverwrite();
-                }
-
-                // 1件目を上書きした後で［キャンセル］を押す
-                Assert.Throws<OperationCanceledException>(() => replace.ExecuteReplace(message => CancelAfterFirstFile(message, cancelToken), cancelToken));
-
-                Assert.Equal("mine a.txt", File.ReadAllText(Path.Combine(folder, "a.txt")));
-                Assert.Equal("mine b.txt", File.ReadAllText(Path.Combine(folder, "b.txt")));
-            }
+            CancelAfterFirstConflictAndAssertOwnFilesKept(item => item.SetIsOverwrite());
         }
 
         [Fact]
         public void RestoreWithConflicts_CancelledPartWay_KeepsFilesChosenToSkip()
         {
-            using (var source = new WorkingFolder())
-            using (var save = new WorkingFolder())
-            using (var restore = new WorkingFolder())
-            {
-                string folder = Path.Combine(restore.TempFolder.FullName, "data");
-                var cancelToken = new CancelationCommand();
-                var replace = ExpandWithConflicts(source, save, restore, cancelToken);
-                foreach (var item in replace.ReplacementItems)
-                {
-                    item.SetIsSkip();
-                }
-
-                // 1件目（復元しない）の後で［キャンセル］を押し、2件目を失敗させる
-                Assert.Throws<OperationCanceledException>(() => replace.ExecuteReplace(message => CancelAfterFirstFile(message, cancelToken), cancelToken));
-
-                Assert.Equal("mine a.txt", File.ReadAllText(Path.Combine(folder, "a.txt")));
-                Assert.Equal("mine b.txt", File.ReadAllText(Path.Combine(folder, "b.txt")));
-            }
+            CancelAfterFirstConflictAndAssertOwnFilesKept(item => item.SetIsSkip());
         }
 
         [Fact]
@@ -142,20 +108,35 @@ namespace Obtato.DataExportTool.Tests
         }
 
         /// <summary>
-        /// data\a.txt と data\b.txt のバックアップを、同じファイルがある復元先に展開する
+        /// data\a.txt と data\b.txt のバックアップを、同じファイルがある復元先に展開してすべてに同じ扱いを選び、
+        /// 1件目の復元後に［キャンセル］を押して2件目を失敗させ、復元先のファイルが元のままであることを確認する
         /// </summary>
-        private static ReplaceCommand ExpandWithConflicts(WorkingFolder source, WorkingFolder save, WorkingFolder restore, CancelationCommand cancelToken)
+        private static void CancelAfterFirstConflictAndAssertOwnFilesKept(Action<ReplacementItem> choose)
         {
-            foreach (var name in new[] { "a.txt", "b.txt" })
+            using (var source = new WorkingFolder())
+            using (var save = new WorkingFolder())
+            using (var restore = new WorkingFolder())
             {
-                TestData.WriteFile(source.TempFolder.FullName, Path.Combine("data", name), "backup " + name);
-                TestData.WriteFile(restore.TempFolder.FullName, Path.Combine("data", name), "mine " + name);
+                foreach (var name in new[] { "a.txt", "b.txt" })
+                {
+                    TestData.WriteFile(source.TempFolder.FullName, Path.Combine("data", name), "backup " + name);
+                    TestData.WriteFile(restore.TempFolder.FullName, Path.Combine("data", name), "mine " + name);
+                }
+                string zip = TestData.CreateBackup(source.TempFolder.FullName, save.TempFolder.FullName);
+                var cancelToken = new CancelationCommand();
+                var replace = MainModel.Instance.RestoreReplace = new ReplaceCommand(restore.TempFolder.FullName);
+                Assert.True(replace.ExecuteExpand(zip, null, cancelToken).IsSuccess);
+                Assert.Equal(2, replace.ReplacementItems.Length);
+                foreach (var item in replace.ReplacementItems)
+                {
+                    choose(item);
+                }
+
+                Assert.Throws<OperationCanceledException>(() => replace.ExecuteReplace(message => CancelAfterFirstFile(message, cancelToken), cancelToken));
+
+                Assert.Equal("mine a.txt", File.ReadAllText(Path.Combine(restore.TempFolder.FullName, "data", "a.txt")));
+                Assert.Equal("mine b.txt", File.ReadAllText(Path.Combine(restore.TempFolder.FullName, "data", "b.txt")));
             }
-            string zip = TestData.CreateBackup(source.TempFolder.FullName, save.TempFolder.FullName);
-            MainModel.Instance.RestoreReplace = new ReplaceCommand(restore.TempFolder.FullName);
-            Assert.True(MainModel.Instance.RestoreReplace.ExecuteExpand(zip, null, cancelToken).IsSuccess);
-            Assert.Equal(2, MainModel.Instance.RestoreReplace.ReplacementItems.Length);
-            return MainModel.Instance.RestoreReplace;
         }
 
         /// <summary>
