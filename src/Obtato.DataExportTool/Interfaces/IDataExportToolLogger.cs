@@ -10,33 +10,6 @@ namespace Obtato.DataExportTool.Interfaces
 		#region - Methods -
 
 		/// <summary>
-		/// ログレベル：FATALのログ出力
-		/// </summary>
-		/// <param name="message">メッセージ</param>
-		void Fatal(string message);
-
-		/// <summary>
-		/// ログレベル：FATALのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		void Fatal(IMaintenanceCode code, string message);
-
-		/// <summary>
-		/// ログレベル：FATALのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		/// <param name="e">例外</param>
-		void Fatal(IMaintenanceCode code, string message, Exception e);
-
-		/// <summary>
-		/// ログレベル：ERRORのログ出力
-		/// </summary>
-		/// <param name="message">メッセージ</param>
-		void Error(string message);
-
-		/// <summary>
 		/// ログレベル：ERRORのログ出力
 		/// </summary>
 		/// <param name="code">メンテナンスコード</param>
@@ -52,33 +25,6 @@ namespace Obtato.DataExportTool.Interfaces
 		void Error(IMaintenanceCode code, string message, Exception e);
 
 		/// <summary>
-		/// ログレベル：WARNのログ出力
-		/// </summary>
-		/// <param name="message">メッセージ</param>
-		void Warn(string message);
-
-		/// <summary>
-		/// ログレベル：WARNのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		void Warn(IMaintenanceCode code, string message);
-
-		/// <summary>
-		/// ログレベル：WARNのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		/// <param name="e">例外</param>
-		void Warn(IMaintenanceCode code, string message, Exception e);
-
-		/// <summary>
-		/// ログレベル：INFOのログ出力
-		/// </summary>
-		/// <param name="message">メッセージ</param>
-		void Info(string message);
-
-		/// <summary>
 		/// ログレベル：INFOのログ出力
 		/// </summary>
 		/// <param name="code">メンテナンスコード</param>
@@ -86,33 +32,10 @@ namespace Obtato.DataExportTool.Interfaces
 		void Info(IMaintenanceCode code, string message);
 
 		/// <summary>
-		/// ログレベル：INFOのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		/// <param name="e">例外</param>
-		void Info(IMaintenanceCode code, string message, Exception e);
-
-		/// <summary>
 		/// ログレベル：DEBUGのログ出力
 		/// </summary>
 		/// <param name="message">メッセージ</param>
 		void Debug(string message);
-
-		/// <summary>
-		/// ログレベル：DEBUGのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		void Debug(IMaintenanceCode code, string message);
-
-		/// <summary>
-		/// ログレベル：DEBUGのログ出力
-		/// </summary>
-		/// <param name="code">メンテナンスコード</param>
-		/// <param name="message">メッセージ</param>
-		/// <param name="e">例外</param>
-		void Debug(IMaintenanceCode code, string message, Exception e);
 
 		#endregion
 	}
