@@ -95,6 +95,47 @@ namespace Obtato.DataExportTool.Tests
         }
 
         [Fact]
+        public void RestoreWithConflicts_RollbackThatCannotRestoreOneFile_RestoresTheOthersAndKeepsItsBackup()
+        {
+            using (var source = new WorkingFolder())
+            using (var save = new WorkingFolder())
+            using (var restore = new WorkingFolder())
+            {
+                foreach (var name in new[] { "a.txt", "b.txt", "c.txt" })
+                {
+                    TestData.WriteFile(source.TempFolder.FullName, Path.Combine("data", name), "backup " + name);
+                    TestData.WriteFile(restore.TempFolder.FullName, Path.Combine("data", name), "mine " + name);
+                }
+                string zip = TestData.CreateBackup(source.TempFolder.FullName, save.TempFolder.FullName);
+                var cancelToken = new CancelationCommand();
+                var replace = MainModel.Instance.RestoreReplace = new ReplaceCommand(restore.TempFolder.FullName);
+                Assert.True(replace.ExecuteExpand(zip, null, cancelToken).IsSuccess);
+                var items = replace.ReplacementItems;
+                foreach (var item in items)
+                {
+                    item.SetIsOverwrite();
+                }
+
+                // 2件目の復元後、1件目の復元先をフォルダに変えて書き戻せなくしてから［キャンセル］を押す
+                Assert.Throws<OperationCanceledException>(() => replace.ExecuteReplace(message =>
+                {
+                    if (message.Contains(" 2 / 3 "))
+                    {
+                        File.Delete(items[0].DestinationFilePath);
+                        Directory.CreateDirectory(items[0].DestinationFilePath);
+                        cancelToken.DoCancel();
+                    }
+                }, cancelToken));
+
+                Assert.Equal("mine " + items[1].FileName, File.ReadAllText(items[1].DestinationFilePath));
+                string backupFolder = Directory.GetDirectories(Path.GetTempPath(), "CopyRollback_*")
+                    .Single(d => File.Exists(Path.Combine(d, items[0].RelationalFilePath)));
+                Assert.Equal("mine " + items[0].FileName, File.ReadAllText(Path.Combine(backupFolder, items[0].RelationalFilePath)));
+                Directory.Delete(backupFolder, true);
+            }
+        }
+
+        [Fact]
         public void Restore_FromMissingZip_FailsWithoutException()
         {
             using (var restore = new WorkingFolder())

@@ -171,6 +171,7 @@ namespace Obtato.DataExportTool.Logics
             catch
             {
                 // ロールバック処理
+                bool restoreFailed = false;
                 try
                 {
                     // 新規ファイルを削除する
@@ -179,12 +180,13 @@ namespace Obtato.DataExportTool.Logics
                         SafeDeleteFile(newFile);
                     }
 
-                    // 上書きしたファイルをバックアップから戻す
+                    // 上書きしたファイルをバックアップから戻す（戻せないファイルがあっても残りは戻す）
                     foreach (var kv in renamedFilePathPair)
                     {
                         var orig = kv.Key;
                         var backup = kv.Value;
-                        DoWithRetry(() => CopyExclusive(backup, orig), null);
+                        try { DoWithRetry(() => CopyExclusive(backup, orig), null); }
+                        catch { restoreFailed = true; }
                     }
 
                     // 深いパスから
@@ -196,7 +198,11 @@ namespace Obtato.DataExportTool.Logics
                 }
                 finally
                 {
-                    SafeDeleteDirectory(tempRoot);
+                    // 戻せなかったファイルがある場合は、そのバックアップを残す
+                    if (!restoreFailed)
+                    {
+                        SafeDeleteDirectory(tempRoot);
+                    }
                 }
                 throw;
             }
