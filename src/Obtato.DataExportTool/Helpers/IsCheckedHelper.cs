@@ -10,7 +10,7 @@ namespace Obtato.DataExportTool.Helpers
 				"IsCheckedEx",
 				typeof(bool),
 				typeof(IsCheckedHelper),
-				new UIPropertyMetadata(OnIsCheckedExChange)
+				new UIPropertyMetadata(false, OnIsCheckedExChange, OnIsCheckedExCoerce)
 			);
 
 		public static bool GetIsCheckedEx(DependencyObject obj) => (bool)obj.GetValue(IsCheckedExProperty);
@@ -18,15 +18,28 @@ namespace Obtato.DataExportTool.Helpers
 
 		public static void OnIsCheckedExChange(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
-			if (sender is FrameworkElement frameworkElement && frameworkElement.IsLoaded == false)
-			{
-				frameworkElement.Loaded += OnLoaded;
-			}
-
 			if (sender is RadioButton radioButton)
 			{
 				radioButton.IsChecked = GetIsCheckedEx(radioButton);
 			}
+		}
+
+		// 値が変わらない設定（既定値の false）でも呼ばれるため、ここでイベントを接続する
+		private static object OnIsCheckedExCoerce(DependencyObject sender, object baseValue)
+		{
+			if (sender is FrameworkElement frameworkElement && frameworkElement.IsLoaded == false)
+			{
+				frameworkElement.Loaded -= OnLoaded;
+				frameworkElement.Loaded += OnLoaded;
+			}
+			else if (sender is FrameworkElement loadedElement)
+			{
+				// 読み込み後に設定された場合は、接続済みのイベントを外してから接続し直す
+				OnUnloaded(loadedElement, null);
+				OnLoaded(loadedElement, null);
+			}
+
+			return baseValue;
 		}
 
 		private static void OnLoaded(object sender, RoutedEventArgs e)

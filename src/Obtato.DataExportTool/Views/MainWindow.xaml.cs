@@ -9,6 +9,8 @@ namespace Obtato.DataExportTool.Views
     {
         public MainWindow()
         {
+            InitializeComponent();
+
             // ViewModel の取得
             this.DataContext = new MainViewModel();
         }

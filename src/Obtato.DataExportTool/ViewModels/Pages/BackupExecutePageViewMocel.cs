@@ -58,6 +58,7 @@ namespace Obtato.DataExportTool.ViewModels.Pages {
 
         public override bool OnExecute() {
             var logger = new Logger();
+            this.NavigateSelectPage = false;
             try {
                 // バックアップの実行
                 var viewModel = new ProgressViewModel();
@@ -156,12 +157,13 @@ namespace Obtato.DataExportTool.ViewModels.Pages {
             if (callbackProgress != null) callbackProgress.Invoke("弥生ドライブの利用可否を確認中...");
             if (!MainModel.Instance.IsObtatoDriveIsAvailable()) {
                 // 弥生ドライブがオフラインの場合は取消す
+                File.Delete(zipRes.ZipFilePath);
                 callbackComplete = () => {
                     MessageModel.Instance.ShowWarningMessage(Resources.MSG003);
                 };
                 return false;
             }
-            if (cancelToken.IsCancel) { return false; }
+            if (cancelToken.IsCancel) { File.Delete(zipRes.ZipFilePath); return false; }
 
             // 弥生ドライブにアップロード
             setEnableCancel.Invoke(false);
