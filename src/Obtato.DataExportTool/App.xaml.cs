@@ -69,7 +69,8 @@ namespace Obtato.DataExportTool
 
             Thread.Sleep(1000);
 
-            Shutdown();
+            // バックグラウンドスレッドで発生した場合も UI スレッドで終了する
+            Dispatcher.Invoke(() => Shutdown());
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Ionic.Zip;
@@ -58,9 +59,8 @@ namespace Obtato.DataExportTool.Tests
                 var cancelToken = new CancelationCommand();
 
                 // 最初の進捗通知で［キャンセル］を押す
-                var result = MainModel.Instance.CreateArchive(message => cancelToken.DoCancel(), cancelToken);
+                Assert.Throws<OperationCanceledException>(() => MainModel.Instance.CreateArchive(message => cancelToken.DoCancel(), cancelToken));
 
-                Assert.False(result.IsSuccess);
                 Assert.Empty(save.TempFolder.GetFiles());
             }
         }

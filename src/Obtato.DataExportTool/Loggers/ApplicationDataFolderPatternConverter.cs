@@ -32,15 +32,16 @@ namespace Obtato.DataExportTool.Loggers
 
 			try
 			{
-				WindowsIdentity ci = WindowsIdentity.GetCurrent();
-
-				if ((ci != null) && ci.User.IsWellKnown(WellKnownSidType.LocalSystemSid))
+				using (WindowsIdentity ci = WindowsIdentity.GetCurrent())
 				{
-					string sShareFolder = System.Environment.GetFolderPath(
-						Environment.SpecialFolder.CommonApplicationData
-					);
+					if ((ci != null) && ci.User.IsWellKnown(WellKnownSidType.LocalSystemSid))
+					{
+						string sShareFolder = System.Environment.GetFolderPath(
+							Environment.SpecialFolder.CommonApplicationData
+						);
 
-					writer.Write(sShareFolder);
+						writer.Write(sShareFolder);
+					}
 				}
 			}
 			catch

@@ -20,7 +20,10 @@ namespace Obtato.DataExportTool.Loggers
 		/// <param name="state">ログ出力状況</param>
 		protected override void Convert(TextWriter writer, object state)
 		{
-			writer.Write(Process.GetCurrentProcess().ProcessName);
+			using (Process process = Process.GetCurrentProcess())
+			{
+				writer.Write(process.ProcessName);
+			}
 		}
 
 		#endregion

@@ -121,7 +121,7 @@ namespace Obtato.DataExportTool.Logics
                     return true;
                 }
 
-                Loggers.Logger.Default.Error(Loggers.MaintenanceCode.CCProxy, "弥生ドライブからのファイルダウンロードに失敗しました。\r\n" + ddData.Result.ResultCode + "\rn" + ddData.Result.ResultMessage);
+                Loggers.Logger.Default.Error(Loggers.MaintenanceCode.CCProxy, "弥生ドライブからのファイルダウンロードに失敗しました。\r\n" + ddData.Result.ResultCode + "\r\n" + ddData.Result.ResultMessage);
                 return false;
             }
             catch (Exception)

@@ -94,6 +94,10 @@ namespace Obtato.DataExportTool.Logics
                     zip.Save(zipPath);
                     return ZipCommandResult.Create(zipFilePath: zipPath);
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (OutOfMemoryException ex)
                 {
                     Loggers.Logger logger = new Loggers.Logger();

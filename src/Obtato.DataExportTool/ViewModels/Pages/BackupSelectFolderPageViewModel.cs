@@ -10,6 +10,7 @@ namespace Obtato.DataExportTool.ViewModels.Pages
     using System.Windows;
     using Microsoft.WindowsAPICodePack.Dialogs;
     using Obtato.DataExportTool.Commands;
+    using Obtato.DataExportTool.Loggers;
     using Obtato.DataExportTool.Logics;
     using Obtato.DataExportTool.Models;
     using Obtato.DataExportTool.Properties;
@@ -156,8 +157,13 @@ namespace Obtato.DataExportTool.ViewModels.Pages
                 return;
             }
 
-            // 非同期で実行
-            ((Action)this.AddSubFolderes).BeginInvoke(null, null);
+            // 非同期で実行（失敗した場合はログに残す）
+            var addSubFolderes = (Action)this.AddSubFolderes;
+            addSubFolderes.BeginInvoke(result =>
+            {
+                try { addSubFolderes.EndInvoke(result); }
+                catch (Exception ex) { Logger.Default.Error(MaintenanceCode.Backup, "サブフォルダの取得に失敗しました。", ex); }
+            }, null);
         }
 
         /// <summary>
@@ -165,7 +171,8 @@ namespace Obtato.DataExportTool.ViewModels.Pages
         /// </summary>
         private void AddSubFolderes()
         {
-            var dInfo = new DirectoryInfo(SelectedFolder);
+            var selectedFolder = SelectedFolder;
+            var dInfo = new DirectoryInfo(selectedFolder);
             List<DirectoryInfo> folders = new List<DirectoryInfo>();
             foreach (var folder in dInfo.GetDirectories("*", SearchOption.TopDirectoryOnly).Where(di => !this.IsExcludeDirectory(di.FullName)))
             {
@@ -174,6 +181,13 @@ namespace Obtato.DataExportTool.ViewModels.Pages
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
+                // 読み込み中に別のフォルダが選択された場合は、そちらの読み込み結果だけを表示する
+                if (selectedFolder != SelectedFolder)
+                {
+                    return;
+                }
+
+                SubFolderes.Clear();
                 foreach (var folder in folders)
                 {
                     var item = new FolderItem(folder);

@@ -140,8 +140,8 @@ namespace Obtato.DataExportTool.ViewModels.Pages
                 this.IsEnableObtatoDrive = isEnable;
 
                 // 初期化時は現在のログイン状態を選択として格納する
-                // ※ログイン状態から再表示では、自動で設定は行わない
-                if (!this.IsFirstInitialize)
+                // ※ログイン状態から再表示では、自動で設定は行わない（未ログインになった場合は選択を外す）
+                if (!this.IsFirstInitialize || !isEnable)
                 {
                     this.UseObtatoDrive = isEnable;
                 }
