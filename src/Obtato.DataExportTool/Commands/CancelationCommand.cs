@@ -60,7 +60,7 @@ namespace Obtato.DataExportTool.Commands
 
 		#endregion
 
-		#region - Public Methodss -
+		#region - Public Methods -
 
 		public void Dispose()
 		{

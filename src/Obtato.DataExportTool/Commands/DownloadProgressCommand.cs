@@ -46,7 +46,7 @@ namespace Obtato.DataExportTool.Commands
 
 		#endregion
 
-		#region - Public Methodss -
+		#region - Public Methods -
 
 		public void RaiseCanExecuteChanged()
 		{

@@ -11,7 +11,7 @@ namespace Obtato.DataExportTool.Commands
 	public class ShowWebCommand : ICommand
 	{
 
-		#region - Private Conts -
+		#region - Private Consts -
 		private static readonly TimeSpan Duration = new TimeSpan(0, 0, 3);
 		#endregion
 
@@ -47,7 +47,7 @@ namespace Obtato.DataExportTool.Commands
 		}
 		#endregion
 
-		#region - Public Methods (ICommand impltistionRs) -
+		#region - Public Methods (ICommand implementations) -
 
 		/// <summary>
 		/// Webサイトを表示する

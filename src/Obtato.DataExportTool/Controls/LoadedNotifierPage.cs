@@ -21,7 +21,7 @@ namespace Obtato.DataExportTool.Controls
 				new UIPropertyMetadata(false)
 			);
 
-		#region - Public Propetyies -
+		#region - Public Properties -
 
 		/// <summary>
 		/// このページのロード状態
