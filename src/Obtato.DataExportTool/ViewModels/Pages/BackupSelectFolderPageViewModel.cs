@@ -110,7 +110,7 @@ namespace Obtato.DataExportTool.ViewModels.Pages
         public BackupSelectFolderPageViewModel(MainViewModel viewModel, System.Windows.Controls.Page backPage, System.Windows.Controls.Page nextPage)
             : base(viewModel, backPage, nextPage)
         {
-            FolderBrowseCommand = new DelegateCommand((Action)this.FolderBrowse);
+            FolderBrowseCommand = new DelegateCommand(this.FolderBrowse);
             SubFolderes = new ObservableCollection<FolderItem>();
             SelectedFolder = DefaultFolder;
             SelectedItems = Enumerable.Empty<DirectoryInfo>().ToList();

@@ -95,7 +95,7 @@ namespace Obtato.DataExportTool.ViewModels.Pages
         public BackupSelectSaveLocationPageViewModel(MainViewModel viewModel, System.Windows.Controls.Page backPage, System.Windows.Controls.Page nextPage)
             : base(viewModel, backPage, nextPage)
         {
-            FolderBrowseCommand = new DelegateCommand((Action)this.FolderBrowse);
+            FolderBrowseCommand = new DelegateCommand(this.FolderBrowse);
             SelectedFolder = DefaultFolder;
             IsFocusedNext = true;
         }

@@ -124,7 +124,7 @@ namespace Obtato.DataExportTool.ViewModels.Pages
             : base(viewModel, backPage, nextPage)
         {
             FileSelectPage = fileSelectPage;
-            FolderBrowseCommand = new DelegateCommand((Action)this.FileBrowse);
+            FolderBrowseCommand = new DelegateCommand(this.FileBrowse);
             SelectedZip = CommonUtil.DefaultRestoreFolder;
             IsFocusedNext = true;
         }
