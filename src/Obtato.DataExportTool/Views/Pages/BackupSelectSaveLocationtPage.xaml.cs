@@ -17,13 +17,13 @@ namespace Obtato.DataExportTool.Views.Pages
 
         private void radioDrive_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton _sender = sender as RadioButton;
-            if (_sender != null)
+            RadioButton radioButton = sender as RadioButton;
+            if (radioButton != null)
             {
                 var viewModel = this.DataContext as BackupSelectSaveLocationPageViewModel;
                 if (viewModel != null)
                 {
-                    viewModel.UseObtatoDrive = _sender.IsChecked == true;
+                    viewModel.UseObtatoDrive = radioButton.IsChecked == true;
                 }
             }
         }

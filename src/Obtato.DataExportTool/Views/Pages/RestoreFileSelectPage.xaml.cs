@@ -16,14 +16,14 @@ namespace Obtato.DataExportTool.Views.Pages
 
         private void ListView_Loaded(object sender, RoutedEventArgs e)
         {
-            var sender2 = sender as ListView;
+            var listView = sender as ListView;
 
-            var gridView = sender2?.View as GridView;
+            var gridView = listView?.View as GridView;
 
             //★列の幅を設定
             if (gridView != null)
             {
-                var availableWidth = sender2.ActualWidth - (SystemParameters.VerticalScrollBarWidth + 7);
+                var availableWidth = listView.ActualWidth - (SystemParameters.VerticalScrollBarWidth + 7);
                 
                 gridView.Columns[0].Width = availableWidth * 0.6;
                 gridView.Columns[1].Width = availableWidth * 0.4;
