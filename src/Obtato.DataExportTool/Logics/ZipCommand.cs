@@ -38,7 +38,7 @@ namespace Obtato.DataExportTool.Logics
         /// <summary>
         /// 破棄されていないインスタンスのリスト。
         /// </summary>
-        private static List<ZipFile> NoDisposable = new List<ZipFile>();
+        private static List<ZipFile> UndisposedZipFiles = new List<ZipFile>();
         #endregion
 
         #region プロパティ
@@ -59,7 +59,7 @@ namespace Obtato.DataExportTool.Logics
         /// <returns>作成結果。</returns>
         public ZipCommandResult CreateArchiveFile(string zipSaveLocation, string backupFolder, IEnumerable<FileInfo> backupFiles, Action<string> writeProgress)
         {
-            this.AllDisposable();
+            this.DisposeAll();
             this.WriteProgress = writeProgress;
 
             string zipname = CommonUtil.ZipFileName;
@@ -72,7 +72,7 @@ namespace Obtato.DataExportTool.Logics
             {
                 try
                 {
-                    NoDisposable.Add(zip);
+                    UndisposedZipFiles.Add(zip);
                     zip.TempFileFolder = workFolder.TempFolder.FullName;
 
                     this.SetupZipFile(zip);
@@ -113,7 +113,7 @@ namespace Obtato.DataExportTool.Logics
                 finally
                 {
                     zip.SaveProgress -= this.Zip_SaveProgress;
-                    NoDisposable.Remove(zip);
+                    UndisposedZipFiles.Remove(zip);
                 }
             }
         }
@@ -129,7 +129,7 @@ namespace Obtato.DataExportTool.Logics
         /// <returns>解凍結果。</returns>
         public ZipCommandResult ExpandArchiveFile(string zipFilePath, string extractFolder, Action<string> writeProgress)
         {
-            this.AllDisposable();
+            this.DisposeAll();
             this.WriteProgress = writeProgress;
 
             // 引数.ZIPファイルが存在しない場合は失敗とする
@@ -145,7 +145,7 @@ namespace Obtato.DataExportTool.Logics
             {
                 try
                 {
-                    NoDisposable.Add(zip);
+                    UndisposedZipFiles.Add(zip);
                     zip.TempFileFolder = workFolder.TempFolder.FullName;
                     this.SetupZipFile(zip);
                     zip.ExtractProgress += this.Zip_ExtractProgress;
@@ -163,7 +163,7 @@ namespace Obtato.DataExportTool.Logics
                 finally
                 {
                     zip.ExtractProgress -= this.Zip_ExtractProgress;
-                    NoDisposable.Remove(zip);
+                    UndisposedZipFiles.Remove(zip);
                 }
             }
         }
@@ -240,14 +240,14 @@ namespace Obtato.DataExportTool.Logics
         /// <summary>
         /// 破棄されていないインスタンスをすべて破棄する。
         /// </summary>
-        private void AllDisposable()
+        private void DisposeAll()
         {
-            foreach (ZipFile file in NoDisposable)
+            foreach (ZipFile file in UndisposedZipFiles)
             {
                 file.Dispose();
             }
 
-            NoDisposable.Clear();
+            UndisposedZipFiles.Clear();
         }
     }
 }
