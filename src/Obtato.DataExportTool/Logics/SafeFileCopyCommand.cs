@@ -105,7 +105,7 @@ namespace Obtato.DataExportTool.Logics
 
             var copiedDstFiles = new List<string>(); // 新規ファイル（ロールバック時に削除）
             var createdDirs = new List<string>();    // 作成するディレクトリ（ロールバック時に削除）
-            var renamedFilePathPair = new Dictionary<string, string>();
+            var backupFilePathPair = new Dictionary<string, string>();
 
             var tempRoot = Path.Combine(Path.GetTempPath(), "CopyRollback_" + Guid.NewGuid().ToString("N"));
 
@@ -141,7 +141,7 @@ namespace Obtato.DataExportTool.Logics
                         DoWithRetry(() => Directory.CreateDirectory(backupDir), null);
                         DoWithRetry(() => CopyExclusive(dstFile, backupFile), null);
 
-                        renamedFilePathPair[dstFile] = backupFile;
+                        backupFilePathPair[dstFile] = backupFile;
                     }
 
                     Logger.Default.Debug($"({file.SourceFilePath}) → ({dstFile})");
@@ -156,7 +156,7 @@ namespace Obtato.DataExportTool.Logics
                     }
 
                     // ロールバック時に消すファイルとして記録（既存を上書きした場合は消さない）
-                    if (!renamedFilePathPair.ContainsKey(dstFile) && !file.IsSkip)
+                    if (!backupFilePathPair.ContainsKey(dstFile) && !file.IsSkip)
                     {
                         copiedDstFiles.Add(dstFile);
                     }
@@ -181,7 +181,7 @@ namespace Obtato.DataExportTool.Logics
                     }
 
                     // 上書きしたファイルをバックアップから戻す（戻せないファイルがあっても残りは戻す）
-                    foreach (var kv in renamedFilePathPair)
+                    foreach (var kv in backupFilePathPair)
                     {
                         var orig = kv.Key;
                         var backup = kv.Value;
